@@ -1,0 +1,369 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net;
+using System.Collections.Generic;
+using Microsoft.Win32;
+using System.Threading.Tasks;
+using System.Globalization;
+
+namespace Playground
+{
+    partial class Program
+    {
+
+        public Program()
+        {
+        }
+
+
+
+        /// <summary>
+        /// Shared by every request method. The menu sets it before each test batch, so requests for
+        /// one URL must finish before the next assignment.
+        /// </summary>
+        private static string _httpsTestUrl;
+
+        /// <summary>
+        /// Full hive-qualified paths, as Registry.GetValue expects. Used only for reading.
+        /// </summary>
+        private static string rk1 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\.NetFramework\v4.0.30319";
+        private static string rk2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\.NetFramework\v4.0.30319";
+        private static string rk3 = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\.NETFramework\v2.0.50727";
+        private static string rk4 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\.NETFramework\v2.0.50727";
+        private static string rk5 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
+        private static string rk6 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Server";
+        private static string rk7 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Client";
+        private static string rk8 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Server";
+
+        /// <summary>
+        /// Paths relative to HKEY_LOCAL_MACHINE, as OpenSubKey and CreateSubKey expect. Used only
+        /// for writing. Each rkNl names the same key as rkN only up to rk6l; after that the
+        /// numbering shifts, because rk7l and rk10l are protocol parent keys.
+        /// </summary>
+        private static string rk1l = @"SOFTWARE\Wow6432Node\Microsoft\.NetFramework\v4.0.30319";
+        private static string rk2l = @"SOFTWARE\Microsoft\.NetFramework\v4.0.30319";
+        private static string rk3l = @"SOFTWARE\WOW6432Node\Microsoft\.NETFramework\v2.0.50727";
+        private static string rk4l = @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727";
+        private static string rk5l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
+        private static string rk6l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Server";
+        /// <summary>
+        /// Parent key of rk5l and rk6l, so it must be created before them.
+        /// </summary>
+        private static string rk7l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2";
+        private static string rk8l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Client";
+        private static string rk9l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Server";
+        private static string rk10l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1";
+
+
+        /// <summary>
+        /// Runs only the menu loop; args are ignored and the process ends when the user picks exit.
+        /// </summary>
+        private static void Main(string[] args)
+        {
+            Menu();
+        }
+
+        /// <summary>
+        /// Awaits each protocol in turn. Running them in parallel would race on the process-wide
+        /// ServicePointManager.SecurityProtocol.
+        /// </summary>
+        private static async Task TestURL()
+        {
+            await PerformRequest(SecurityProtocolType.Tls, "TLS 1.0");
+            await PerformRequest(SecurityProtocolType.Tls11, "TLS 1.1");
+            await PerformRequest(SecurityProtocolType.Tls12, "TLS 1.2");
+        }
+
+        private static async Task TestRegistry()
+        {
+            await CheckRegistry(rk1);
+            await CheckRegistry(rk2);
+            await CheckRegistry(rk3);
+            await CheckRegistry(rk4);
+            await CheckRegistryPlain(rk5);
+            await CheckRegistryPlain(rk6);
+            await CheckRegistryPlain(rk7);
+            await CheckRegistryPlain(rk8);
+
+            Console.WriteLine("\n\nPress any key return to menu.");
+            Console.ReadKey();
+        }
+
+        /// <summary>
+        /// Prints success if any HTTP response arrives, even an error status. Only transport or TLS
+        /// failures count as failed.
+        /// </summary>
+        private static async Task PerformRequest(SecurityProtocolType protocol, string FriendlyName)
+        {
+            var protocolName = Enum.GetName(typeof (SecurityProtocolType), protocol);
+
+            try
+            {
+                using (var httpClient = new HttpClient())
+                {
+                    // This is a global setting, so it is changed before the request that depends
+                    // on it and is left in place afterwards. Any later request in this process,
+                    // including PerformDefaultRequest, keeps the last protocol set here.
+                    ServicePointManager.SecurityProtocol = protocol;
+                    await httpClient.GetAsync(_httpsTestUrl);
+                    Console.ForegroundColor = ConsoleColor.White;
+                    Console.WriteLine($"{FriendlyName}: connection successful.");
+                }
+            }
+            catch (Exception e)
+            {
+                Console.ForegroundColor = ConsoleColor.White;
+                Console.WriteLine($"{FriendlyName}: connection failed.");
+
+                var errorMessages = new List<string>();
+                // Walks the whole InnerException chain. The TLS cause is usually several levels
+                // below the outer HttpRequestException.
+                do
+                {
+                    errorMessages.Add(e.Message);
+                    e = e.InnerException;
+                } while (e != null);
+
+                // Distinct drops repeated messages. Aggregate never throws here because the list
+                // always holds at least the outer message. Example: ["A","B","A"] becomes "A\n
+                // >>> B".
+                var error = errorMessages.Distinct().Aggregate((x, y) => $"{x}\n   >>> {y}");
+
+                Console.ForegroundColor = ConsoleColor.Gray;
+                Console.WriteLine($"   >>> {error}");
+            }
+        }
+
+        /// <summary>
+        /// Does not touch SecurityProtocol, so it tests the framework default only if option 1 has
+        /// not run earlier in the same session.
+        /// </summary>
+        private static async Task PerformDefaultRequest()
+        {
+            try
+            {
+                using (var httpClient = new HttpClient())
+                {
+                    await httpClient.GetAsync(_httpsTestUrl);
+                    Console.ForegroundColor = ConsoleColor.White;
+                    Console.WriteLine($"Connection successful.");
+                }
+            }
+            catch (Exception e)
+            {
+                Console.ForegroundColor = ConsoleColor.White;
+                Console.WriteLine($"Connection failed.");
+
+                var errorMessages = new List<string>();
+                do
+                {
+                    errorMessages.Add(e.Message);
+                    e = e.InnerException;
+                } while (e != null);
+
+                var error = errorMessages.Distinct().Aggregate((x, y) => $"{x}\n   >>> {y}");
+
+                Console.ForegroundColor = ConsoleColor.Gray;
+                Console.WriteLine($"   >>> {error}");
+            }
+        }
+
+        /// <summary>
+        /// Reads .NET Framework values, where 1 is the wanted setting. A missing value is reported
+        /// rather than treated as 0.
+        /// </summary>
+        private static async Task CheckRegistry(string keyName)
+        {
+           
+            string[] valueNames = {@"SchUseStrongCrypto", @"SystemDefaultTlsVersions"};
+            foreach (var valueName in valueNames)
+            {
+                try
+                {
+                    // Returns null if either the key or the value is absent, so both cases are
+                    // reported as missing.
+                    var val = Registry.GetValue(keyName, valueName, null);
+                    if (val == null)
+                    {
+                        Console.ForegroundColor = ConsoleColor.Red;
+                        Console.WriteLine($"{keyName}: {valueName} key missing");
+                        Console.ForegroundColor = ConsoleColor.White;
+                        continue;
+                    }
+
+                    // Throws a FormatException for a value that is not numeric text, such as a
+                    // binary or multi-string value, and the rethrow ends the check.
+                    var value = int.Parse(val.ToString(), NumberStyles.Number);
+                    if (value == 1)
+                    {
+                        Console.ForegroundColor = ConsoleColor.Green;
+                        Console.WriteLine($"{keyName}: {valueName} key found, set to 1");
+                        Console.ForegroundColor = ConsoleColor.White;
+                        continue;
+                    }
+
+                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.WriteLine($"{keyName}: {valueName} key found, set to {value}");
+                    Console.ForegroundColor = ConsoleColor.White;
+                    continue;
+                }
+                catch (Exception e)
+                {
+                    throw;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Checks the SCHANNEL rules for these values: DisabledByDefault should be 0 and Enabled
+        /// should be 1. A missing value is shown in red even though Windows applies its own
+        /// default.
+        /// </summary>
+        private static async Task CheckRegistryPlain(string keyName)
+        {
+            try
+            {
+                var val = Registry.GetValue(keyName, "DisabledByDefault", null);
+                if (val == null)
+                {
+                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.WriteLine($"{keyName}: DisabledByDefault key missing");
+                    Console.ForegroundColor = ConsoleColor.White;
+                }
+                else
+                {
+                    var value = int.Parse(val.ToString(), NumberStyles.Number);
+                    if (value == 0)
+                    {
+                        Console.ForegroundColor = ConsoleColor.Green;
+                        Console.WriteLine($"{keyName}: DisabledByDefault key found, set to {value}");
+                        Console.ForegroundColor = ConsoleColor.White;
+                    }
+                    else
+                    {
+                        Console.ForegroundColor = ConsoleColor.Red;
+                        Console.WriteLine($"{keyName}: DisabledByDefault key found, set to {value}");
+                        Console.ForegroundColor = ConsoleColor.White;
+                    }
+
+                }
+            }
+            catch (Exception e)
+            {
+                throw;
+            }
+
+            try
+            {
+                var val = Registry.GetValue(keyName, "Enabled", null);
+                if (val == null)
+                {
+                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.WriteLine($"{keyName}: Enabled key missing");
+                    Console.ForegroundColor = ConsoleColor.White;
+                }
+                else
+                {
+                    var value = int.Parse(val.ToString(), NumberStyles.Number);
+                    if (value == 1)
+                    {
+                        Console.ForegroundColor = ConsoleColor.Green;
+                        Console.WriteLine($"{keyName}: Enabled key found, set to {value}");
+                        Console.ForegroundColor = ConsoleColor.White;
+                    }
+                    else
+                    {
+                        Console.ForegroundColor = ConsoleColor.Red;
+                        Console.WriteLine($"{keyName}: Enabled key found, set to {value}");
+                        Console.ForegroundColor = ConsoleColor.White;
+                    }
+
+                }
+            }
+            catch (Exception e)
+            {
+                throw;
+            }
+
+        }
+
+
+        /// <summary>
+        /// Writes both values under one key. Unlike SetRegistryPlain, it does not create the key
+        /// first. If the key is absent, OpenSubKey returns null, SetValue throws, and the failure
+        /// message blames privileges.
+        /// </summary>
+        private static async Task SetRegistry(string keyName, int value)
+        {
+            string[] valueNames = { @"SchUseStrongCrypto", @"SystemDefaultTlsVersions" };
+            foreach (var valueName in valueNames)
+            {
+                try
+                {
+                    // Opened for write, which needs administrator rights under HKEY_LOCAL_MACHINE.
+                    var key = Registry.LocalMachine.OpenSubKey(keyName, true);
+                    // The value is stored as a DWORD to match what CheckRegistry parses back as an
+                    // int.
+                    key.SetValue(valueName, value, RegistryValueKind.DWord);
+                    key.Close();
+                    Console.WriteLine(@"Registry set successful: {0}\{1} -> {2}", keyName, valueName, value);
+                    Console.WriteLine(@"Reboot will be required for this setting to work." + "\n");
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(@"" + "\n" + "\n" + "Setting failed. Do you have Run as Administrator priveleges?");
+                    Console.ReadKey();
+                    throw;
+                }
+
+            }
+        }
+
+        /// <summary>
+        /// Creates the key only when a writable open returns null, so existing keys and their
+        /// values are left as they are.
+        /// </summary>
+        private static async Task CreateKeyTester(string keyname)
+        {
+            if (Registry.LocalMachine.OpenSubKey(keyname, true) == null)
+            {
+
+                try
+                {
+
+                    Registry.LocalMachine.CreateSubKey(keyname);
+              
+                }
+                catch (Exception e)
+                {
+                    throw;
+                }
+            }
+        }
+
+        private static async Task SetRegistryPlain(string keyName, string valueName, int value)
+        {
+            {
+                try
+                {
+                    // Relies on CreateKeyTester having run for this key. Otherwise OpenSubKey
+                    // returns null.
+                    var key = Registry.LocalMachine.OpenSubKey(keyName, true);
+                    key.SetValue(valueName, value, RegistryValueKind.DWord);
+                    key.Close();
+                    Console.WriteLine(@"Registry set successful: {0}\{1} -> {2}", keyName, valueName, value);
+                    Console.WriteLine(@"Reboot will be required for this setting to work." + "\n");
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(@"" + "\n" + "\n" + "Setting failed. Do you have Run as Administrator priveleges?");
+                    Console.ReadKey();
+                    throw;
+                }
+
+            }
+        }
+
+    }
+}
