@@ -163,8 +163,7 @@ namespace Playground
                         }
                         else
                         {
-                            // The valid range is 1 to 5, but this message still names 4.
-                            Console.WriteLine("\nThe selection has to be between 1 and 4, please re-enter your selection");
+                            Console.WriteLine("\nThe selection has to be between 1 and 5, please re-enter your selection");
                         }
                     }
                     else
