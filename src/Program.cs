@@ -70,9 +70,11 @@ namespace Playground
         /// </summary>
         private static async Task TestURL()
         {
+            var defaultProtocol = ServicePointManager.SecurityProtocol;
             await PerformRequest(SecurityProtocolType.Tls, "TLS 1.0");
             await PerformRequest(SecurityProtocolType.Tls11, "TLS 1.1");
             await PerformRequest(SecurityProtocolType.Tls12, "TLS 1.2");
+            ServicePointManager.SecurityProtocol = defaultProtocol;
         }
 
         private static async Task TestRegistry()
@@ -103,8 +105,7 @@ namespace Playground
                 using (var httpClient = new HttpClient())
                 {
                     // This is a global setting, so it is changed before the request that depends
-                    // on it and is left in place afterwards. Any later request in this process,
-                    // including PerformDefaultRequest, keeps the last protocol set here.
+                    // on it. TestURL puts the value it found back after its three requests.
                     ServicePointManager.SecurityProtocol = protocol;
                     await httpClient.GetAsync(_httpsTestUrl);
                     Console.ForegroundColor = ConsoleColor.White;
@@ -136,8 +137,7 @@ namespace Playground
         }
 
         /// <summary>
-        /// Does not touch SecurityProtocol, so it tests the framework default only if option 1 has
-        /// not run earlier in the same session.
+        /// Does not touch SecurityProtocol, so it tests the framework default.
         /// </summary>
         private static async Task PerformDefaultRequest()
         {
