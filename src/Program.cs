@@ -326,13 +326,15 @@ namespace Playground
         /// </summary>
         private static async Task CreateKeyTester(string keyname)
         {
-            if (Registry.LocalMachine.OpenSubKey(keyname, true) == null)
+            var key = Registry.LocalMachine.OpenSubKey(keyname, true);
+            key?.Close();
+            if (key == null)
             {
 
                 try
                 {
 
-                    Registry.LocalMachine.CreateSubKey(keyname);
+                    Registry.LocalMachine.CreateSubKey(keyname)?.Close();
               
                 }
                 catch (Exception e)
