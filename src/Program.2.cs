@@ -9,9 +9,16 @@ namespace Playground
             {
                 // Loop flag. Only option 5 sets it, and that ends the program.
                 var selection = false;
+                // Set when the input is rejected, so that the next pass leaves the message on
+                // screen and draws the menu below it.
+                var rejected = false;
                 while (!selection)
                 {
-                    Console.Clear();
+                    if (!rejected)
+                    {
+                        Console.Clear();
+                    }
+                    rejected = false;
                     Console.WriteLine(@"TLS Tester: .NET 4.5");
                     Console.WriteLine();
                     Console.WriteLine(@"1. Check URL compatibility - Explicit protocols");
@@ -163,14 +170,15 @@ namespace Playground
                         }
                         else
                         {
+                            rejected = true;
                             Console.WriteLine("\nThe selection has to be between 1 and 5, please re-enter your selection");
                         }
                     }
                     else
                     {
                         // Also reached on empty input, since TryParse fails on an empty line. The
-                        // next loop pass clears the screen right away, so this message is barely
-                        // visible.
+                        // next loop pass keeps this message on screen.
+                        rejected = true;
                         Console.WriteLine("Bad selection");
                     }
                 }
