@@ -98,8 +98,6 @@ namespace Playground
         /// </summary>
         private static async Task PerformRequest(SecurityProtocolType protocol, string FriendlyName)
         {
-            var protocolName = Enum.GetName(typeof (SecurityProtocolType), protocol);
-
             try
             {
                 using (var httpClient = new HttpClient())
