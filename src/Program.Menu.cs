@@ -126,31 +126,31 @@ namespace Playground
                                 // fails, the process stops at the first failure.
                                 Task.Run(async () =>
                                 {
-                                    await SetRegistry(rk1l, 1).ConfigureAwait(false);
-                                    await SetRegistry(rk2l, 1).ConfigureAwait(false);
-                                    await SetRegistry(rk3l, 1).ConfigureAwait(false);
-                                    await SetRegistry(rk4l, 1).ConfigureAwait(false);
+                                    await SetRegistry(_netFx4Wow64SubKey, 1).ConfigureAwait(false);
+                                    await SetRegistry(_netFx4SubKey, 1).ConfigureAwait(false);
+                                    await SetRegistry(_netFx2Wow64SubKey, 1).ConfigureAwait(false);
+                                    await SetRegistry(_netFx2SubKey, 1).ConfigureAwait(false);
                                 
                                     // Parents come before children: TLS 1.2, then its Client and
                                     // Server keys, then the same for TLS 1.1. CreateSubKey would
                                     // also create missing parents on its own.
-                                    await CreateKeyTester(rk7l);
-                                    await CreateKeyTester(rk5l);
-                                    await CreateKeyTester(rk6l);
-                                    await CreateKeyTester(rk10l);
-                                    await CreateKeyTester(rk8l);
-                                    await CreateKeyTester(rk9l);
+                                    await CreateKeyTester(_tls12SubKey);
+                                    await CreateKeyTester(_tls12ClientSubKey);
+                                    await CreateKeyTester(_tls12ServerSubKey);
+                                    await CreateKeyTester(_tls11SubKey);
+                                    await CreateKeyTester(_tls11ClientSubKey);
+                                    await CreateKeyTester(_tls11ServerSubKey);
 
                                     // Only the Client and Server subkeys receive values. The
-                                    // parent keys rk7l and rk10l stay empty.
-                                    await SetRegistryPlain(rk5l, "DisabledByDefault", 0).ConfigureAwait(false);
-                                    await SetRegistryPlain(rk5l, "Enabled", 1).ConfigureAwait(false);
-                                    await SetRegistryPlain(rk6l, "DisabledByDefault", 0).ConfigureAwait(false);
-                                    await SetRegistryPlain(rk6l, "Enabled", 1).ConfigureAwait(false);
-                                    await SetRegistryPlain(rk8l, "DisabledByDefault", 0).ConfigureAwait(false);
-                                    await SetRegistryPlain(rk8l, "Enabled", 1).ConfigureAwait(false);
-                                    await SetRegistryPlain(rk9l, "DisabledByDefault", 0).ConfigureAwait(false);
-                                    await SetRegistryPlain(rk9l, "Enabled", 1).ConfigureAwait(false);
+                                    // parent keys _tls12SubKey and _tls11SubKey stay empty.
+                                    await SetRegistryPlain(_tls12ClientSubKey, "DisabledByDefault", 0).ConfigureAwait(false);
+                                    await SetRegistryPlain(_tls12ClientSubKey, "Enabled", 1).ConfigureAwait(false);
+                                    await SetRegistryPlain(_tls12ServerSubKey, "DisabledByDefault", 0).ConfigureAwait(false);
+                                    await SetRegistryPlain(_tls12ServerSubKey, "Enabled", 1).ConfigureAwait(false);
+                                    await SetRegistryPlain(_tls11ClientSubKey, "DisabledByDefault", 0).ConfigureAwait(false);
+                                    await SetRegistryPlain(_tls11ClientSubKey, "Enabled", 1).ConfigureAwait(false);
+                                    await SetRegistryPlain(_tls11ServerSubKey, "DisabledByDefault", 0).ConfigureAwait(false);
+                                    await SetRegistryPlain(_tls11ServerSubKey, "Enabled", 1).ConfigureAwait(false);
 
                                 }
                                     ).Wait();

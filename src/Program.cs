@@ -27,33 +27,34 @@ namespace Playground
         /// <summary>
         /// Full hive-qualified paths, as Registry.GetValue expects. Used only for reading.
         /// </summary>
-        private static string rk1 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\.NetFramework\v4.0.30319";
-        private static string rk2 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\.NetFramework\v4.0.30319";
-        private static string rk3 = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\.NETFramework\v2.0.50727";
-        private static string rk4 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\.NETFramework\v2.0.50727";
-        private static string rk5 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
-        private static string rk6 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Server";
-        private static string rk7 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Client";
-        private static string rk8 = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Server";
+        private static string _netFx4Wow64Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\.NetFramework\v4.0.30319";
+        private static string _netFx4Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\.NetFramework\v4.0.30319";
+        private static string _netFx2Wow64Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\.NETFramework\v2.0.50727";
+        private static string _netFx2Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\.NETFramework\v2.0.50727";
+        private static string _tls12ClientKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
+        private static string _tls12ServerKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Server";
+        private static string _tls11ClientKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Client";
+        private static string _tls11ServerKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Server";
 
         /// <summary>
         /// Paths relative to HKEY_LOCAL_MACHINE, as OpenSubKey and CreateSubKey expect. Used only
-        /// for writing. Each rkNl names the same key as rkN only up to rk6l; after that the
-        /// numbering shifts, because rk7l and rk10l are protocol parent keys.
+        /// for writing. Apart from the protocol parent keys, each names the same key as the read
+        /// path whose name ends in Key instead of SubKey.
         /// </summary>
-        private static string rk1l = @"SOFTWARE\Wow6432Node\Microsoft\.NetFramework\v4.0.30319";
-        private static string rk2l = @"SOFTWARE\Microsoft\.NetFramework\v4.0.30319";
-        private static string rk3l = @"SOFTWARE\WOW6432Node\Microsoft\.NETFramework\v2.0.50727";
-        private static string rk4l = @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727";
-        private static string rk5l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
-        private static string rk6l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Server";
+        private static string _netFx4Wow64SubKey = @"SOFTWARE\Wow6432Node\Microsoft\.NetFramework\v4.0.30319";
+        private static string _netFx4SubKey = @"SOFTWARE\Microsoft\.NetFramework\v4.0.30319";
+        private static string _netFx2Wow64SubKey = @"SOFTWARE\WOW6432Node\Microsoft\.NETFramework\v2.0.50727";
+        private static string _netFx2SubKey = @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727";
+        private static string _tls12ClientSubKey = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
+        private static string _tls12ServerSubKey = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Server";
         /// <summary>
-        /// Parent key of rk5l and rk6l, so it must be created before them.
+        /// Parent key of _tls12ClientSubKey and _tls12ServerSubKey, so it must be created before
+        /// them.
         /// </summary>
-        private static string rk7l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2";
-        private static string rk8l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Client";
-        private static string rk9l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Server";
-        private static string rk10l = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1";
+        private static string _tls12SubKey = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2";
+        private static string _tls11ClientSubKey = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Client";
+        private static string _tls11ServerSubKey = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1\Server";
+        private static string _tls11SubKey = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.1";
 
 
         /// <summary>
@@ -79,14 +80,14 @@ namespace Playground
 
         private static async Task TestRegistry()
         {
-            await CheckRegistry(rk1);
-            await CheckRegistry(rk2);
-            await CheckRegistry(rk3);
-            await CheckRegistry(rk4);
-            await CheckRegistryPlain(rk5);
-            await CheckRegistryPlain(rk6);
-            await CheckRegistryPlain(rk7);
-            await CheckRegistryPlain(rk8);
+            await CheckRegistry(_netFx4Wow64Key);
+            await CheckRegistry(_netFx4Key);
+            await CheckRegistry(_netFx2Wow64Key);
+            await CheckRegistry(_netFx2Key);
+            await CheckRegistryPlain(_tls12ClientKey);
+            await CheckRegistryPlain(_tls12ServerKey);
+            await CheckRegistryPlain(_tls11ClientKey);
+            await CheckRegistryPlain(_tls11ServerKey);
 
             Console.WriteLine("\n\nPress any key return to menu.");
             Console.ReadKey();
