@@ -311,7 +311,7 @@ namespace Playground
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine(@"" + "\n" + "\n" + "Setting failed. Do you have Run as Administrator priveleges?");
+                    Console.WriteLine("\n\nSetting failed. Do you have Run as Administrator priveleges?");
                     Console.ReadKey();
                     throw;
                 }
@@ -358,7 +358,7 @@ namespace Playground
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine(@"" + "\n" + "\n" + "Setting failed. Do you have Run as Administrator priveleges?");
+                    Console.WriteLine("\n\nSetting failed. Do you have Run as Administrator priveleges?");
                     Console.ReadKey();
                     throw;
                 }
